@@ -1,0 +1,55 @@
+namespace mPass.Views {
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Threading.Tasks;
+    using global::System.ComponentModel;
+    using global::Xamarin.Forms;
+    using global::Xamarin.Forms.Xaml;
+    
+    
+    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\SettingsPage.xaml")]
+    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class SettingsPage : global::Xamarin.Forms.ContentPage {
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private mPass.ViewModels.SettingsViewModel vm;
+        
+        public SettingsPage() {
+            this.InitializeComponent();
+        }
+        
+        protected override void OnAppearing()
+        {
+            // Subscribed here and removed in OnDisappearing, so a "language" message from
+            // SettingsViewModel rebuilds the layout only while this page is on screen.
+            MessagingCenter.Subscribe<mPass.ViewModels.SettingsViewModel>(this,
+                "language",
+                obj =>
+                {
+                    // Rebuilding the layout from the XAML picks up text in the newly chosen
+                    // language.
+                    InitializeComponent();
+                });
+            base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            MessagingCenter.Unsubscribe<mPass.ViewModels.SettingsViewModel>(this, "language");
+            base.OnDisappearing();
+        }
+
+        private void MultipleDeviceToggled(object sender, ToggledEventArgs e)
+        {
+            // The switch's new value is not passed on, so the command must work out the state
+            // itself.
+            vm.MultipleDeviceCommand.Execute(null);
+        }
+
+        private void FingerprintToggled(object sender, ToggledEventArgs e)
+        {
+            // The fingerprint command receives the switch's new on or off state.
+            vm.FingerprintCommand.Execute(e.Value);
+        }
+    }
+}
