@@ -1,0 +1,19 @@
+using System;
+
+namespace mPassCore.Models
+{
+    public class Note
+    {
+        public string Id { get; set; }
+        public string NoteName { get; set; }
+        public string NoteDetails { get; set; }
+        public string ImageURL { get; set; }
+        public string ImageData { get; set; }
+        public string ImageThumbnail { get; set; }
+        public string Category { get; set; }
+        public string Hex { get; set; }
+        public string UserEmail { get; set; }
+        public bool IsFavorite { get; set; }
+        public DateTime LastUpdated { get; set; }
+    }
+}
