@@ -41,7 +41,6 @@ namespace mPass.ViewModels
 
         public Account SelectedAccount { get; set; }
 
-        private Color _color;
         public Color CurrentColor { 
             get => _color; 
             set => SetProperty(ref _color, value); 

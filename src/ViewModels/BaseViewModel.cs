@@ -64,6 +64,8 @@ namespace mPass.ViewModels
 
         #region Properties
 
+        protected Color _color;
+
         public bool IsBackButtonVisible => true;
 
         public bool ShowAds => !IsPremium;

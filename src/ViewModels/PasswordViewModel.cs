@@ -34,6 +34,7 @@ namespace mPass.ViewModels
         private string _passwordStrength;
         public string PasswordStrength { get => _passwordStrength; set => SetProperty(ref _passwordStrength, value); }
 
+        private Color _strengthColor;
         public Color StrengthColor { get => _strengthColor; set => SetProperty(ref _strengthColor, value); }
 
         private string _generatedPassword;

@@ -1,7 +1,7 @@
 using mPass.Controls;
 using mPass.Converters;
 using mPass.Helpers;
-using mPass.PageModels;
+using mPass.ViewModels;
 using Xamarin.Forms;
 
 namespace mPass.Views
@@ -13,7 +13,7 @@ namespace mPass.Views
             InitializeComponent();
             // Bindings are set before BindingContext exists; they resolve once the page model is
             // assigned here.
-            BindingContext = new AccountDetailsPageModel();
+            BindingContext = new AccountDetailsViewModel();
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace mPass.Views
             NavigationPage.SetHasNavigationBar(this, false);
             SetDynamicResource(BackgroundColorProperty, "BackgroundWhiteColor");
 
-            var mediumFont = GetResource<string>("MediumFont");
+            string mediumFont = GetResource<OnPlatform<string>>("MediumFont");
 
             // Category and favourite
             var categoryLabel = new Label
@@ -89,7 +89,7 @@ namespace mPass.Views
             var shortCodeLabel = new Label
             {
                 FontSize = 25,
-                FontFamily = GetResource<string>("LightFont"),
+                FontFamily = GetResource<OnPlatform<string>>("LightFont"),
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -385,7 +385,7 @@ namespace mPass.Views
         {
             var icon = new FontImageSource
             {
-                FontFamily = GetResource<string>("IconFontSolid"),
+                FontFamily = GetResource<OnPlatform<string>>("IconFontSolid"),
                 Glyph = glyph
             };
             icon.SetBinding(FontImageSource.ColorProperty, "CurrentColor");

@@ -35,6 +35,7 @@ namespace mPass.Views
 		public string LogoSource { get; set; }
 		public string ShortCode { get; set; }
 		public bool IsShortCode { get; set; }
+		public Color FillColor { get; set; }
 
 		protected override void OnAppearing ()
 		{

@@ -1,15 +1,11 @@
 using System;
 using mPass.ViewModels;
-using mPass.Views.Popup;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using mPass.Data;
-using mPass.Graphics;
 using mPassCore.Models;
 using SkiaSharp;
-using mPass.Graphics.DTO;
 
 namespace mPass.Views
 {

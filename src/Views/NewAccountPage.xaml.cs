@@ -9,6 +9,13 @@ namespace mPass.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NewAccountPage : ContentPage
     {
+        public NewAccountPage()
+        {
+            // InitializeComponent also creates the NewAccountViewModel that every binding here
+            // relies on.
+            InitializeComponent();
+        }
+
         public NewAccountPage(string category = null)
         {
             InitializeComponent();

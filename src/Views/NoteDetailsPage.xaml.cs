@@ -1,6 +1,7 @@
 using System;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using mPass.ViewModels;
 using mPassCore.Models;
 using mPassCore.Helpers;
@@ -23,6 +24,7 @@ namespace mPass.Views
 
         public Note SelectedNote { get; set; }
         public string ShortCode { get; set; }
+        public Color FillColor { get; set; }
 
         protected override void OnAppearing()
         {            

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using mPass.ViewModels;
-using mPass.Resx;
 using MvvmHelpers;
 
 namespace mPass.Views

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using mPass.ViewModels;
 using System;
 using mPassCore.Models;
-using mPassCore.Resources;
 using Xamarin.Essentials;
 using mPass.Controls;
 

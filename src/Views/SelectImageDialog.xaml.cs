@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using mPass.Services;
 using System.IO;
 using mPass.ViewModels;
 

@@ -7,15 +7,16 @@ namespace mPass.Views {
     using global::Xamarin.Forms.Xaml;
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\SettingsPage.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class SettingsPage : global::Xamarin.Forms.ContentPage {
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private mPass.ViewModels.SettingsViewModel vm;
-        
+        /// <summary>
+        /// Creates the page and binds it to the view model that the page's markup declares.
+        /// </summary>
         public SettingsPage() {
             this.InitializeComponent();
+            // vm is assigned by InitializeComponent, so this line must stay after that call.
+            BindingContext = vm;
         }
         
         protected override void OnAppearing()
@@ -41,6 +42,11 @@ namespace mPass.Views {
 
         private void MultipleDeviceToggled(object sender, ToggledEventArgs e)
         {
+            Switch s = (Switch)sender;
+            // Toggled also fires when the IsToggled binding sets the switch, so an unfocused
+            // switch is taken as a binding change, not a tap.
+            if (!s.IsFocused)
+                return;
             // The switch's new value is not passed on, so the command must work out the state
             // itself.
             vm.MultipleDeviceCommand.Execute(null);
@@ -48,6 +54,9 @@ namespace mPass.Views {
 
         private void FingerprintToggled(object sender, ToggledEventArgs e)
         {
+            Switch s = (Switch)sender;
+            if (!s.IsFocused)
+                return;
             // The fingerprint command receives the switch's new on or off state.
             vm.FingerprintCommand.Execute(e.Value);
         }

@@ -3,9 +3,6 @@ using Xamarin.Forms;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Extensions;
 
-using mPassCore.Constants;
-
-using mPass.Resources;
 using mPass.Controls;
 
 namespace mPass.Views.Popups

@@ -82,11 +82,4 @@ namespace mPass.Views.Popups
         }
 
     }
-
-    public enum DialogOption
-    {
-        Password,
-        Note,
-        Category
-    }
 }

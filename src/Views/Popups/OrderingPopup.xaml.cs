@@ -45,4 +45,15 @@ namespace mPass.Views.Popups
             SelectionSucceeded?.Invoke(this, OrderingOption.RecentlyModified);
         }
     }
+
+    /// <summary>
+    /// Sort orders offered by the ordering popup for list items.
+    /// </summary>
+    public enum OrderingOption
+    {
+        AtoZ,
+        ZtoA,
+        Favorite,
+        RecentlyModified
+    }
 }

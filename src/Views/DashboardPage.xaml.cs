@@ -4,7 +4,11 @@ using Xamarin.Forms.Xaml;
 namespace mPass.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class AccountDetailsPage : ContentPage
+    public partial class DashboardPage : ContentPage
     {
+        public DashboardPage()
+        {
+            InitializeComponent();
+        }
     }
 }

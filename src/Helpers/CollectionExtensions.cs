@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace mPass.Helpers
+{
+    public static class CollectionExtensions
+    {
+        public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> source) => new ObservableCollection<T>(source);
+    }
+}
