@@ -27,7 +27,7 @@ namespace mPass.Tests
             Api = server.Urls.First();
         }
 
-        // A fresh data folder and the server's address, then the app started on it (leftover popups and message subscribers go).
+        // A fresh data folder, the server's address and unpaid, sensorless stand-ins, then the app started on it (leftover popups and message subscribers go).
         public static async Task<App> Start()
         {
             Environment.SetEnvironmentVariable("MPASS_API_URL", Api);
@@ -39,6 +39,9 @@ namespace mPass.Tests
                 typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                 HostApp.Errors.Clear();
             });
+            (Plugin.InAppBilling.CrossInAppBilling.Current.PurchaseResult, Plugin.InAppBilling.CrossInAppBilling.Current.Products) = (null, null);
+            Plugin.InAppBilling.CrossInAppBilling.Current.Purchases = new Plugin.InAppBilling.Abstractions.InAppBillingPurchase[0];
+            (Plugin.Fingerprint.CrossFingerprint.Current.Available, Plugin.Fingerprint.CrossFingerprint.Current.Authenticates) = (false, false);
             return await HostApp.Start();
         }
 
