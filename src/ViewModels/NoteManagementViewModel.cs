@@ -133,13 +133,12 @@ namespace mPass.ViewModels
         public async void PopulateValues()
         {
 
-            if (!string.IsNullOrWhiteSpace(this.Heading))
+            // No heading (the dashboard's full list) shows every note.
             {
                 AllNotes = await this.LoadLocalNotes();
                 if (AllNotes != null)
                 {
-                    // Only notes whose category equals the heading exactly are shown.
-                    this.Notes = AllNotes.Where(x => x.Category == this.Heading).ToObservableCollection();
+                    this.Notes = AllNotes.Where(x => this.Heading == null || x.Category == this.Heading).ToObservableCollection();
                     // Keeps the unfiltered category list so that clearing the search can restore
                     // it.
                     this.BackupNotes = this.Notes;

@@ -125,12 +125,12 @@ namespace mPass.ViewModels
 
         {
 
-            if (!string.IsNullOrWhiteSpace(this.Heading))
+            // No heading (the dashboard's full list) shows every account.
             {
                 AllAccounts = await this.LoadLocalAccounts();
                 if (AllAccounts != null)
                 {
-                    this.Accounts = AllAccounts.Where(x => x.Category == this.Heading).ToObservableCollection();
+                    this.Accounts = AllAccounts.Where(x => this.Heading == null || x.Category == this.Heading).ToObservableCollection();
                     // Keeps the unfiltered category list so that clearing the search can restore
                     // it.
                     this.BackupAccounts = this.Accounts;

@@ -26,6 +26,8 @@ namespace mPass.Views
                 // Re-running InitializeComponent rebuilds the XAML tree, so the Translate markup
                 // re-reads the strings in the new language. It also creates a new MasterViewModel
                 // as BindingContext, so menu state held by the old one is lost.
+                // The old names go first, or registering them again throws.
+                ClearValue(Xamarin.Forms.Internals.NameScope.NameScopeProperty);
                 InitializeComponent();
             });
             base.OnAppearing();

@@ -29,6 +29,8 @@ namespace mPass.Views {
                 {
                     // Rebuilding the layout from the XAML picks up text in the newly chosen
                     // language.
+                    // The old names go first, or registering them again throws.
+                    ClearValue(Xamarin.Forms.Internals.NameScope.NameScopeProperty);
                     InitializeComponent();
                 });
             base.OnAppearing();

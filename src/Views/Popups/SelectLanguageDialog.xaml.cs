@@ -23,6 +23,8 @@ namespace mPass.Views.Popups
 			{
 				// Rebuilding the XAML re-evaluates the Translate markup, so the title and Cancel
 				// text follow the new language.
+				// The old names go first, or registering them again throws.
+				ClearValue(Xamarin.Forms.Internals.NameScope.NameScopeProperty);
 				InitializeComponent();
 			});
 

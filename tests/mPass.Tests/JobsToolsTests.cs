@@ -1,0 +1,256 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using mPass.Controls;
+using CheckBox = Xamarin.Forms.CheckBox;
+using mPass.Host;
+using mPass.ViewModels;
+using mPass.Views;
+using mPassCore.Models;
+using Xamarin.Forms;
+using Xunit;
+using static mPass.Tests.AppHarness;
+using static mPass.Tests.Session;
+
+namespace mPass.Tests
+{
+    public class JobsToolsTests : IDisposable
+    {
+        // No job may leave an exception on the main loop.
+        public void Dispose() => Assert.Empty(HostApp.Errors);
+
+        // The side menu's label with this text tapped; the page it opens.
+        static async Task<T> Menu<T>(string text) where T : Page
+        {
+            var dashboard = await Until(() => (Application.Current.MainPage as NavigationPage)?.CurrentPage as DashboardMasterDetailPage);
+            await Press(Tree(dashboard.Master).OfType<Label>().First(l => l.Text == text));
+            return await WaitPage<T>();
+        }
+
+        // The back button of the page on screen.
+        static Task Back() => Press(Tree(HostApp.Shown).OfType<ImageButton>().First());
+
+        // What the action writes on standard output (the open:/share: lines).
+        static async Task<string> Output(Func<Task> action)
+        {
+            var (was, text) = (Console.Out, new StringWriter());
+            Console.SetOut(TextWriter.Synchronized(text));
+            try { await action(); } finally { Console.SetOut(was); }
+            return text.ToString();
+        }
+
+        // The app started again and signed in on its sign-in page.
+        static async Task SignInAgain()
+        {
+            await Restart();
+            var login = await WaitPage<MasterLoginPage>();
+            await Ui(() => Find<Entry>(login).Text = Secret);
+            await Press(Find<Button>(login, "Enter"));
+        }
+
+        // A switch tapped: focused, then turned over.
+        static Task Tap(Switch s) => Ui(() =>
+        {
+            ((IElementController)s).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            s.IsToggled = !s.IsToggled;
+        });
+
+        [Fact]
+        public async Task J19_PasswordHealth()
+        {
+            var email = await SignedIn();
+            lock (VaultServer.Store.Users)
+                VaultServer.Store.Users[email].Accounts.AddRange(new[]
+                {
+                    new Account { Id = "a1", AccountName = "Mail", Password = "password" },
+                    new Account { Id = "a2", AccountName = "Bank", Password = "Str0ng#Pass99x" }
+                });
+            await SignInAgain();
+            var stats = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "mPass", "mPass-General", "stats.json");
+            await Until(() => File.ReadAllText(stats).Contains("Bank"));
+            var page = await Menu<DashboardPage>("Password health");
+            var vm = (DashboardViewModel)page.BindingContext;
+            await Until(() => vm.AllAccountCount);
+            Assert.Equal(("50%", "#FF0000", "Your passwords are not safe.", 1, 1, 1, 0), (Find<ShieldView>(page).Text, Find<ShieldView>(page).Hex,
+                Find<Label>(page, vm.SafetyMessage).Text, vm.SafePasswords, vm.WeakPasswords, vm.CompromisedPasswords, vm.VulnerablePasswords));
+            await Press(Find<Label>(page, "My passwords"));
+            var all = (PasswordManagementViewModel)(await WaitPage<MyPasswordPage>()).BindingContext;
+            Assert.Equal(2, await Until(() => all.Accounts?.Count));
+            await Back();
+            await Press(Find<Label>(await WaitPage<DashboardPage>(), "Secure notes"));
+            await WaitPage<SecureNotesPage>();
+            await Back();
+            await Press(Find<PercentView>(await WaitPage<DashboardPage>(), "Weak passwords"));
+            await WaitPage<PurchasePage>();
+            await Back();
+            await GoPremium();
+            await Press(Find<PercentView>(page, "Compromised passwords"));
+            var details = (DashboardDetailsViewModel)(await WaitPage<DashboardDetailsPage>()).BindingContext;
+            Assert.Equal("Compromised passwords Mail", details.Heading + " " + details.SelectedAccounts.Single().AccountName);
+            await Back();
+            await Press(Find<PercentView>(await WaitPage<DashboardPage>(), "Vulnerable passwords"));
+            Assert.Contains("None of your passwords is vulnerable.", Texts(await Answer()));
+        }
+
+        [Fact]
+        public async Task J20_PasswordGenerator()
+        {
+            await SignedIn();
+            var page = await Menu<PasswordGeneratorPage>("Generate password");
+            var boxes = Tree(page).OfType<CheckBox>().ToList();
+            await Ui(() => boxes.ForEach(b => b.IsChecked = false));
+            await Press(Find<Button>(page, "Generate password"));
+            Assert.NotNull(Find<Label>(page, "Select at least one kind of character."));
+            await Ui(() => (boxes[1].IsChecked, boxes[2].IsChecked, Find<Entry>(page).Text) = (true, true, "16"));
+            await Press(Find<Button>(page, "Generate password"));
+            var vm = (PasswordViewModel)page.BindingContext;
+            Assert.Matches("^[a-z0-9]{16}$", vm.GeneratedPassword);
+            Assert.NotNull(Find<Label>(page, "Strong"));
+            await Press(Find<Button>(page, "Copy password"));
+            Assert.Equal(vm.GeneratedPassword, await Xamarin.Essentials.Clipboard.GetTextAsync());
+        }
+
+        [Fact]
+        public async Task J21_PasswordAnalyzer()
+        {
+            await SignedIn();
+            var page = await Menu<PasswordAnalyzerPage>("Analyze password");
+            var (entry, check, analyze) = (Find<Entry>(page), Find<CheckBox>(page), Find<Button>(page, "Analyze password"));
+            var vm = (PasswordViewModel)page.BindingContext;
+            await Press(analyze);
+            Assert.Contains("Please enter a password to analyze.", Texts(await Answer()));
+            await Ui(() => { entry.Text = "Str0ng#Pass99x"; check.IsChecked = true; });
+            await Press(analyze);
+            await Answer(true);
+            Assert.Equal(("Very Strong", Color.Green, false), (vm.PasswordStrength, vm.StrengthColor, check.IsChecked));
+            await Ui(() => check.IsChecked = true);
+            await Press(analyze);
+            await Answer(false);
+            await WaitPage<PurchasePage>();
+            await Back();
+            await GoPremium();
+            await Ui(() => { entry.Text = "password"; check.IsChecked = true; });
+            await Press(analyze);
+            await Until(() => vm.PasswordStrength == "Very Weak");
+            Assert.Equal(Color.Red, vm.StrengthColor);
+        }
+
+        [Fact]
+        public async Task J22_GoPro()
+        {
+            var email = await SignedIn();
+            var page = await Menu<PurchasePage>("Upgrade");
+            var carousel = Find<CarouselView.FormsPlugin.Abstractions.CarouselViewControl>(page);
+            var first = await Item(carousel, carousel.ItemsSource.Cast<object>().First());
+            Assert.Equal(6, carousel.ItemsSource.Cast<object>().Count());
+            Assert.NotNull(Find<Label>(first, "Password health report"));
+            await Press(Find<Button>(page, "$2.99/Month"));
+            Assert.Contains("Something went wrong. Please try again.", Texts(await Answer()));
+            await Back();
+            await GoPremium();
+            var user = VaultServer.Store.Users[email].User;
+            Assert.True(user.IsPremium && user.ExpiryDate > DateTimeOffset.Now.AddMonths(11));
+        }
+
+        [Fact]
+        public async Task J24_SideMenu()
+        {
+            await SignedIn();
+            await Menu<DashboardPage>("Password health");
+            await Menu<PasswordCategoryPage>("My passwords");
+            await Menu<NoteCategoryPage>("Secure notes");
+            await Menu<PasswordGeneratorPage>("Generate password");
+            await Menu<PasswordAnalyzerPage>("Analyze password");
+            await Menu<SharePage>("Share");
+            await Menu<PurchasePage>("Upgrade");
+            await Menu<SettingsPage>("Settings");
+            await Menu<MasterLoginPage>("Log out");
+        }
+
+        [Fact]
+        public async Task J25_ShareTheApp()
+        {
+            await SignedIn();
+            var page = await Menu<SharePage>("Share");
+            await Ui(() => Find<Editor>(page).Text = "Try mPass");
+            Assert.Contains("share: mPass Password Manager: Try mPass \r\n https://www.product-site.example/", await Output(() => Press(Find<Button>(page, "Share"))));
+        }
+
+        [Fact]
+        public async Task J26_Settings()
+        {
+            var email = await SignedIn();
+            var page = await Menu<SettingsPage>("Settings");
+            var switches = Tree(page).OfType<Switch>().ToList();
+            Assert.NotNull(Find<Label>(page, Xamarin.Essentials.AppInfo.VersionString));
+            Assert.Contains("open: http://app.vendor.example", await Output(() => Press(Find<Label>(page, "Visit our website"))));
+            await Press(Find<Label>(page, "Unlock all features"));
+            await WaitPage<PurchasePage>();
+            await Back();
+            foreach (var s in switches)
+            {
+                await Tap(s);
+                await WaitPage<PurchasePage>();
+                await Back();
+                Assert.False(s.IsToggled);
+            }
+            await GoPremium();
+            await Tap(switches[0]);
+            await Tap(switches[1]);
+            await Until(() => VaultServer.Store.Users[email].AllowMultiple);
+            Assert.True(Xamarin.Essentials.Preferences.Get("AllowFingerprint", false));
+            var language = Find<Label>(page, "English");
+            await Press(language);
+            var dialog = await WaitPopup<mPass.Views.Popups.SelectLanguageDialog>();
+            await Ui(() => Find<ListView>(dialog).SelectedItem = Find<ListView>(dialog).ItemsSource.Cast<object>().First());
+            Assert.Contains("The app signs you out to change the language. Continue?", Texts(await Answer()));
+            await WaitPage<MasterLoginPage>();
+            Assert.Equal("en", Xamarin.Essentials.Preferences.Get("language", null));
+            Assert.DoesNotContain(language, Tree(page));
+        }
+
+        [Fact]
+        public async Task J27_UpdateProfile()
+        {
+            var email = await SignedIn();
+            await Press(Find<Label>(await Menu<SettingsPage>("Settings"), "Update profile"));
+            var page = await WaitPage<UpdateProfilePage>();
+            await Press(Find<Button>(page, "Save profile"));
+            Assert.Contains("Please enter your first name.", Texts(await Answer()));
+            await Ui(() =>
+            {
+                var entries = Tree(page).OfType<Entry>().ToList();
+                (entries[0].Text, entries[1].Text, entries[2].Text) = ("Ada", "Lovelace", "ada");
+                Find<Picker>(page).SelectedItem = "Germany";
+            });
+            await Press(Find<Button>(page, "Save profile"));
+            Assert.Contains("Your profile has been updated.", Texts(await Answer()));
+            Assert.Equal("Lovelace Germany", VaultServer.Store.Users[email].User.LastName + " " + VaultServer.Store.Users[email].User.Country);
+            await SignInAgain();
+            await Press(Find<Label>(await Menu<SettingsPage>("Settings"), "Update profile"));
+            page = await WaitPage<UpdateProfilePage>();
+            Assert.Equal("Ada Lovelace ada Germany", string.Join(" ", Tree(page).OfType<Entry>().Select(e => e.Text)) + " " + Find<Picker>(page).SelectedItem);
+        }
+
+        [Fact]
+        public async Task J28_SubscriptionStatus()
+        {
+            await SignedIn();
+            var settings = await Menu<SettingsPage>("Settings");
+            await Press(Find<Label>(settings, "See your subscription"));
+            var page = await WaitPage<SubscriptionStatusPage>();
+            Assert.NotNull(Find<Label>(page, "You are using the free version"));
+            Assert.False(Tree(page).OfType<Label>().Last().IsVisible);
+            await Press(Find<Button>(page, "See premium options"));
+            await WaitPage<PurchasePage>();
+            await Back();
+            await Back();
+            await GoPremium();
+            await Press(Find<Label>(settings, "See your subscription"));
+            page = await WaitPage<SubscriptionStatusPage>();
+            Assert.NotNull(Find<Label>(page, "You are using the premium version"));
+            Assert.Equal($"Expires: {DateTime.UtcNow.AddMonths(12):dddd, MMMM dd, yyyy}", Tree(page).OfType<Label>().Last().Text);
+        }
+    }
+}
