@@ -103,9 +103,8 @@ namespace mPass.ViewModels
                 await pd.Dismiss();
                 if (result.Successful)
                 {
-                    // Categories reload in the background without being awaited, so listeners of
-                    // "update" may still read the old list.
-                    System.Threading.Tasks.Task.Run(() => LoadCategories(false));
+                    // Categories reload before "update", so its listeners read the new list.
+                    await System.Threading.Tasks.Task.Run(() => LoadCategories(false));
                     await PopPopupAsync();
                     // Unlike the account and note pages, this view model sends itself as the
                     // message sender.

@@ -37,6 +37,7 @@ namespace mPass.Views
             {
                 vm.PopulateValues();
             });
+            vm.PopulateValues();
 
             base.OnAppearing();
         }
