@@ -158,7 +158,7 @@ namespace mPass.ViewModels
                     // leaves any old ImageURL in place.
                     if (arg.isUrl)
                     {
-                        SelectedAccount.ImageURL = arg.URL;
+                        SelectedAccount.ImageURL = arg.ImageURL;
                         SelectedAccount.ImageData = null;
                     }
                     else

@@ -187,7 +187,7 @@ namespace mPass.ViewModels
                 // clears the URL, so the saved account never carries both.
                 if (arg.isUrl)
                 {
-                    ImageURL = arg.URL;
+                    ImageURL = arg.ImageURL;
                     ImageBase64 = null;
                 }
                 else

@@ -103,9 +103,7 @@ namespace mPass.ViewModels
                 await pd.Dismiss();
                 if (result.Successful)
                 {
-                    // Categories reload in the background without being awaited, so listeners of
-                    // "update" may still read the old list.
-                    System.Threading.Tasks.Task.Run(() => LoadCategories(false));
+                    await LoadCategories(false);
                     await PopPopupAsync();
                     // Unlike the account and note pages, this view model sends itself as the
                     // message sender.

@@ -13,6 +13,7 @@ namespace mPass.Views
         public PasswordCategoryPage()
         {
             InitializeComponent();
+            vm.PopulateValues();
         }
 
         protected override void OnAppearing()

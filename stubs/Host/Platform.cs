@@ -85,7 +85,7 @@ namespace mPass.Host
         };
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new ImageCache();
         public void OpenUriAction(Uri uri) => Console.WriteLine($"open: {uri}");
         public void QuitApplication() => Environment.Exit(0);
 
@@ -104,6 +104,17 @@ namespace mPass.Host
         public override Size PixelScreenSize => new Size(1080, 1920);
         public override Size ScaledScreenSize => new Size(360, 640);
         public override double ScalingFactor => 3;
+    }
+
+    // The store UriImageSource keeps its image cache in: it only has to exist, as no renderer fetches images.
+    class ImageCache : IIsolatedStorageFile
+    {
+        public Task CreateDirectoryAsync(string path) => Task.CompletedTask;
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(true);
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(false);
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => throw new NotSupportedException();
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => throw new NotSupportedException();
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => throw new NotSupportedException();
     }
 
     class SystemResources : ISystemResourcesProvider

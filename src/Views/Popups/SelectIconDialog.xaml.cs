@@ -40,6 +40,12 @@ namespace mPass.Views.Popups
 			MessagingCenter.Unsubscribe<SettingsViewModel>(this, "language");
 			base.OnDisappearing();
 		}
+		void SearchTextChanged(object sender, TextChangedEventArgs e)
+		{
+			vm.SearchText = e.NewTextValue;
+			vm.SearchIcon();
+		}
+
 		private async void IconListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			if (e.CurrentSelection == null)
