@@ -20,14 +20,6 @@ namespace mPass.Tests
     // J1–J7, J23, J29, J30: getting into the app and out of it.
     public class JobsAccessTests
     {
-        // The page's entries typed in order.
-        static Task Fill(Page page, params string[] texts) => Ui(() =>
-        {
-            var entries = Tree(page).OfType<Entry>().ToList();
-            for (var i = 0; i < texts.Length; i++)
-                entries[i].Text = texts[i];
-        });
-
         // Texts typed and the button pressed.
         static async Task Go(Page page, string button, params string[] texts)
         {
@@ -67,9 +59,6 @@ namespace mPass.Tests
             await Go(await WaitPage<SignupPage>(), "Register", email, Secret, Secret);
             return (email, await WaitPage<NewLoginPage>());
         }
-
-        static async Task Menu(string item) =>
-            await Tap((await Until(() => (Application.Current.MainPage as NavigationPage)?.CurrentPage as DashboardMasterDetailPage)).Master, item);
 
         [Fact]
         public async Task J01_FirstStartAndWalkthrough()
@@ -175,14 +164,7 @@ namespace mPass.Tests
             await Tap(page, "Tap to sign in with fingerprint");
             Assert.Contains("Turn on fingerprint sign-in in Settings first.", Texts(await Answer()));
             await Locally(email, () => Go(page, "Enter", Secret));
-            await Menu("Settings");
-            var settings = await WaitPage<SettingsPage>();
-            await Ui(() =>
-            {
-                var toggle = Tree(settings).OfType<Switch>().ElementAt(1);
-                ((IElementController)toggle).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
-                toggle.IsToggled = true;
-            });
+            await Toggle(Tree(await Menu<SettingsPage>("Settings")).OfType<Switch>().ElementAt(1));
             await Restart();
             (Plugin.Fingerprint.CrossFingerprint.Current.Available, Plugin.Fingerprint.CrossFingerprint.Current.Authenticates) = (true, true);
             await Locally(email, async () => await Tap(await WaitPage<MasterLoginPage>(), "Tap to sign in with fingerprint"));
@@ -224,8 +206,7 @@ namespace mPass.Tests
         public async Task J29_LogOut()
         {
             await SignedIn();
-            await Menu("Log out");
-            await WaitPage<MasterLoginPage>();
+            await Menu<MasterLoginPage>("Log out");
             Assert.Single(Application.Current.MainPage.Navigation.NavigationStack);
         }
 

@@ -26,14 +26,6 @@ namespace mPass.Tests
             await Press(Find<Label>(await WaitPopup<NewDialog>(), side));
         }
 
-        // A page's entries filled in order.
-        static Task Fill(Page page, params string[] texts) => Ui(() =>
-        {
-            var entries = Tree(page).OfType<Entry>().ToList();
-            for (var i = 0; i < texts.Length; i++)
-                entries[i].Text = texts[i];
-        });
-
         // The image button of a page that shows this glyph.
         static ImageButton Glyph(Page page, string glyph) => Tree(page).OfType<ImageButton>().First(b => (b.Source as FontImageSource)?.Glyph == glyph);
 

@@ -20,14 +20,6 @@ namespace mPass.Tests
         // No job may leave an exception on the main loop.
         public void Dispose() => Assert.Empty(HostApp.Errors);
 
-        // The side menu's label with this text tapped; the page it opens.
-        static async Task<T> Menu<T>(string text) where T : Page
-        {
-            var dashboard = await Until(() => (Application.Current.MainPage as NavigationPage)?.CurrentPage as DashboardMasterDetailPage);
-            await Press(Tree(dashboard.Master).OfType<Label>().First(l => l.Text == text));
-            return await WaitPage<T>();
-        }
-
         // The back button of the page on screen.
         static Task Back() => Press(Tree(HostApp.Shown).OfType<ImageButton>().First());
 
@@ -48,13 +40,6 @@ namespace mPass.Tests
             await Ui(() => Find<Entry>(login).Text = Secret);
             await Press(Find<Button>(login, "Enter"));
         }
-
-        // A switch tapped: focused, then turned over.
-        static Task Tap(Switch s) => Ui(() =>
-        {
-            ((IElementController)s).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
-            s.IsToggled = !s.IsToggled;
-        });
 
         [Fact]
         public async Task J19_PasswordHealth()
@@ -190,14 +175,14 @@ namespace mPass.Tests
             await Back();
             foreach (var s in switches)
             {
-                await Tap(s);
+                await Toggle(s);
                 await WaitPage<PurchasePage>();
                 await Back();
                 Assert.False(s.IsToggled);
             }
             await GoPremium();
-            await Tap(switches[0]);
-            await Tap(switches[1]);
+            await Toggle(switches[0]);
+            await Toggle(switches[1]);
             await Until(() => VaultServer.Store.Users[email].AllowMultiple);
             Assert.True(Xamarin.Essentials.Preferences.Get("AllowFingerprint", false));
             var language = Find<Label>(page, "English");

@@ -27,6 +27,29 @@ namespace mPass.Tests
             return dialog;
         }
 
+        // A page's entries typed in order.
+        public static Task Fill(Page page, params string[] texts) => Ui(() =>
+        {
+            var entries = Tree(page).OfType<Entry>().ToList();
+            for (var i = 0; i < texts.Length; i++)
+                entries[i].Text = texts[i];
+        });
+
+        // The side menu's label with this text tapped; the page it opens.
+        public static async Task<T> Menu<T>(string text) where T : Page
+        {
+            var dashboard = await Until(() => (Application.Current.MainPage as NavigationPage)?.CurrentPage as DashboardMasterDetailPage);
+            await Press(Tree(dashboard.Master).OfType<Label>().First(l => l.Text == text));
+            return await WaitPage<T>();
+        }
+
+        // A switch tapped: focused, then turned over.
+        public static Task Toggle(Switch s) => Ui(() =>
+        {
+            ((IElementController)s).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            s.IsToggled = !s.IsToggled;
+        });
+
         // A new phone, a registered and confirmed account, signed in on the dashboard; its e-mail.
         public static async Task<string> SignedIn()
         {
@@ -34,22 +57,12 @@ namespace mPass.Tests
             var email = $"user{Guid.NewGuid():N}@mail.example";
             await Press(Find<Button>(await WaitPage<WalkthroughPage>(), "Get started"));
             var signup = await WaitPage<SignupPage>();
-            await Ui(() =>
-            {
-                var entries = Tree(signup).OfType<Entry>().ToList();
-                entries[0].Text = email;
-                entries[1].Text = entries[2].Text = Secret;
-            });
+            await Fill(signup, email, Secret, Secret);
             await Press(Find<Button>(signup, "Register"));
             var link = (await Until(() => Mail(email))).Split(' ').Last();
             await new HttpClient().GetAsync(Api + new Uri(link).PathAndQuery);
             var login = await WaitPage<NewLoginPage>();
-            await Ui(() =>
-            {
-                var entries = Tree(login).OfType<Entry>().ToList();
-                entries[0].Text = email;
-                entries[1].Text = Secret;
-            });
+            await Fill(login, email, Secret);
             await Press(Find<Button>(login, "Enter"));
             await WaitPage<PasswordCategoryPage>();
             return email;
@@ -58,9 +71,7 @@ namespace mPass.Tests
         // The app's own purchase of the yearly plan, with the store set paid by the test.
         public static async Task GoPremium()
         {
-            var dashboard = await Until(() => (Application.Current.MainPage as NavigationPage)?.CurrentPage as DashboardMasterDetailPage);
-            await Press(Tree(dashboard.Master).OfType<Label>().First(l => l.Text == "Upgrade"));
-            var purchase = await WaitPage<PurchasePage>();
+            var purchase = await Menu<PurchasePage>("Upgrade");
             CrossInAppBilling.Current.PurchaseResult = new InAppBillingPurchase { Id = "order1", ProductId = "mpassfullpro", State = PurchaseState.Purchased, TransactionDateUtc = DateTime.UtcNow };
             await Press(Tree(purchase).OfType<Button>().First(b => b.CommandParameter as string == "Y"));
             await Answer();
