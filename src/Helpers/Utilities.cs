@@ -92,12 +92,13 @@ namespace mPass.Helpers
             };
         }
 
-        // Only English strings are shipped.
+        // The languages whose strings are shipped (src/Resx).
         public static List<Language> GetLanguages()
         {
             return new List<Language>
             {
-                new Language { LanguageName = "English", LanguageCode = "en" }
+                new Language { LanguageName = "English", LanguageCode = "en" },
+                new Language { LanguageName = "Español", LanguageCode = "es" }
             };
         }
     }

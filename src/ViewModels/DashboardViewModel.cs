@@ -120,9 +120,7 @@ namespace mPass.ViewModels
                             }
                             else
                             {
-                                // This reuses the "NoWeakText" message, so an empty safe list
-                                // shows the same text as an empty weak list.
-                                MessageDialog.Show(GetTranslation("DashboardText"), GetTranslation("NoWeakText"),
+                                MessageDialog.Show(GetTranslation("DashboardText"), GetTranslation("NoSafeText"),
                                 DialogType.Info, GetTranslation("OKText"),
                                 null);
                                 return;
@@ -216,6 +214,8 @@ namespace mPass.ViewModels
             {
                 // Any failure here, including a null list inside Stats, is only reported to App
                 // Center and leaves the dashboard partly filled.
+                // The stats are fetched anew; without the server the stored file is shown.
+                await LoadStats();
                 Stats = await LoadLocalStats();
 
                 if (Stats != null)

@@ -111,16 +111,13 @@ namespace mPass.ViewModels
                     {
                         await pd.Dismiss(GetTranslation("SuccessText"));
 
+                        // The accounts reload off the UI thread before the page is shown, so its
+                        // tiles and the listeners of "update" read the new list.
+                        await Task.Run(LoadAccounts);
+
                         PopMasterDetails(new PasswordCategoryPage());
 
-                        // Reloading runs off the UI thread after the page is popped. Listeners get
-                        // "update" only when the reload has finished.
-                        _ = Task.Run(async () =>
-                        {
-                            await LoadAccounts();
-
-                            MessagingCenter.Send(new BaseViewModel(), "update");
-                        });
+                        MessagingCenter.Send(new BaseViewModel(), "update");
                     }
                     else
                     {
@@ -154,8 +151,7 @@ namespace mPass.ViewModels
                     // A picked image sets both the view model's thumbnail and the account's
                     // thumbnail.
                     ImageThumbnail = SelectedAccount.ImageThumbnail = arg.ImageURL;
-                    // A URL image clears the stored image data. A picked file sets the data but
-                    // leaves any old ImageURL in place.
+                    // A URL image clears the stored image data and a picked file clears the URL.
                     if (arg.isUrl)
                     {
                         SelectedAccount.ImageURL = arg.ImageURL;
@@ -164,6 +160,7 @@ namespace mPass.ViewModels
                     else
                     {
                         SelectedAccount.ImageData = arg.Base64String;
+                        SelectedAccount.ImageURL = null;
                     }
                 };
 

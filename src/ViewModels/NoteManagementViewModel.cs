@@ -101,7 +101,7 @@ namespace mPass.ViewModels
 
         /// <summary>
         /// Matches the search text, ignoring case, against note name or details; each search
-        /// filters the list currently shown, not the full category.
+        /// goes over the whole category.
         /// </summary>
         public void SearchNote()
 
@@ -111,7 +111,7 @@ namespace mPass.ViewModels
             string lowerCaseString = SearchText.ToLowerInvariant();
             SearchList = new ObservableCollection<Note>();
 
-            foreach (Note note in Notes)
+            foreach (Note note in BackupNotes)
 
             {
                 // The non-short-circuit | evaluates both sides, so a null name or details throws

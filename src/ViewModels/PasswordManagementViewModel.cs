@@ -92,7 +92,7 @@ namespace mPass.ViewModels
 
         /// <summary>
         /// Matches the search text, ignoring case, against account name or username; each search
-        /// filters the list currently shown, not the full category.
+        /// goes over the whole category.
         /// </summary>
         public void SearchAccount()
 
@@ -102,7 +102,7 @@ namespace mPass.ViewModels
             string lowerCaseString = SearchText.ToLowerInvariant();
             SearchList = new ObservableCollection<Account>();
 
-            foreach (Account account in Accounts)
+            foreach (Account account in BackupAccounts)
 
             {
                 // The non-short-circuit | evaluates both sides, so a null name or username throws

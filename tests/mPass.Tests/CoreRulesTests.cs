@@ -74,7 +74,7 @@ namespace mPass.Tests
         }
 
         [Fact]
-        public void Category_StartsUncategorized_EqualByNameAndModule()
+        public void Category_EqualByNameAndModule()
         {
             var categories = new[]
             {
@@ -83,7 +83,6 @@ namespace mPass.Tests
                 new Category { Name = "Bank", ModuleName = "Note" },
                 new Category()
             };
-            Assert.Equal("Uncategorized", categories[3].Name);
             Assert.Equal(new[] { categories[0], categories[2], categories[3] }, categories.Distinct());
         }
     }

@@ -142,8 +142,10 @@ namespace mPass.Tests
                 Assert.Equal(order, await Ui(Names));
             }
             await Press(buttons[1]);
+            await Ui(() => Find<Entry>(page).Text = "BANKX");
+            Assert.Equal("", await Ui(Names));
             await Ui(() => Find<Entry>(page).Text = "BANK");
-            Assert.Equal("Wifi,Bank", await Ui(Names));
+            Assert.Equal("Bank,Wifi", await Ui(Names));
             await Ui(() => Find<Entry>(page).Text = "");
             Assert.Equal(all, await Ui(Names));
         }
@@ -204,6 +206,6 @@ namespace mPass.Tests
         }
 
         // A 1x1 PNG, as a phone's gallery picture.
-        static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+        internal static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
     }
 }

@@ -40,7 +40,7 @@ namespace mPass.Tests
         }
 
         // A new account filled in on NewAccountPage and saved.
-        static async Task NewAccount(string name, string username, string password = Secret)
+        internal static async Task NewAccount(string name, string username, string password = Secret)
         {
             await Add("Add password");
             var page = await WaitPage<NewAccountPage>();
@@ -49,7 +49,7 @@ namespace mPass.Tests
         }
 
         // The tile of a category on the dashboard once it counts count accounts, as the list shows it.
-        static async Task<View> Tile(string name, int count)
+        internal static async Task<View> Tile(string name, int count)
         {
             var page = await WaitPage<PasswordCategoryPage>();
             var category = await Until(() => ((PasswordCategoryViewModel)page.BindingContext).Categories?.FirstOrDefault(c => c.Name == name && c.Count == count));
@@ -163,7 +163,7 @@ namespace mPass.Tests
             await WaitPage<PurchasePage>();
         }
 
-        // The category's accounts; search by name or username, an empty search restores; A-Z, favourites, Z-A and
+        // The category's accounts; search by name or username over the whole category, an empty search restores; A-Z, favourites, Z-A and
         // recently modified order them.
         [Fact]
         public async Task J11_AccountsOfACategory()
@@ -182,7 +182,7 @@ namespace mPass.Tests
             await Press(Glyph(await WaitPage<AccountDetailsPage>(), "\uf005"));
             await Until(() => vm.Accounts.Any(a => a.IsFavorite && a != beta));
             string Shown() => string.Join(" ", vm.Accounts.Select(a => a.AccountName));
-            foreach (var (search, shown) in new[] { ("ALP", "Alpha"), ("", null), ("g-us", "gamma"), ("", null) })
+            foreach (var (search, shown) in new[] { ("ALPX", ""), ("ALP", "Alpha"), ("", null), ("g-us", "gamma"), ("", null) })
             {
                 await Fill(list, search);
                 Assert.Equal(shown ?? string.Join(" ", vm.BackupAccounts.Select(a => a.AccountName)), await Ui(Shown));
@@ -227,7 +227,8 @@ namespace mPass.Tests
             Assert.Empty(Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "mPass", "mPass-Accounts")));
         }
 
-        // Blank name stopped; a new name, username and searched logo saved on the server and shown changed.
+        // Blank name stopped; a new name, username and a searched logo, then a gallery picture, saved on the server and
+        // shown changed.
         [Fact]
         public async Task J13_EditAccount()
         {
@@ -240,11 +241,16 @@ namespace mPass.Tests
             Assert.Equal("Account name", Texts(await Answer())[0]);
             await Fill(page, "Netflix");
             await Logo(page);
+            var gallery = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "mPass", "Pictures"));
+            File.WriteAllBytes(Path.Combine(gallery.FullName, "me.png"), JobsNoteTests.Png);
+            await Press(Glyph(page, "\uf03e"));
+            await Press(Find<Label>(await WaitPopup<SelectImageDialog>(), "Select from gallery"));
+            await Until(() => ((EditAccountViewModel)page.BindingContext).ImageThumbnail.EndsWith("me.png"));
             await Press(Find<Button>(page, "Save account"));
             var vm = (PasswordManagementViewModel)(await Open("Uncategorized", 1)).BindingContext;
             var shown = await Until(() => vm.Accounts.SingleOrDefault(a => a.AccountName == "Netflix"));
-            Assert.Equal(("you", "https://logo-service.example/logos/netflix.png"), (shown.Username, shown.ImageThumbnail));
-            Assert.Equal("Netflix", VaultServer.Store.Users[email].Accounts.Single().AccountName);
+            Assert.Equal(("you", $"{shown.Id}.png"), (shown.Username, Path.GetFileName(shown.ImageThumbnail)));
+            Assert.Equal(("Netflix", null), (VaultServer.Store.Users[email].Accounts.Single().AccountName, VaultServer.Store.Users[email].Accounts.Single().ImageURL));
         }
     }
 }

@@ -32,32 +32,28 @@ namespace mPass.Tests
             return text.ToString();
         }
 
-        // The app started again and signed in on its sign-in page.
-        static async Task SignInAgain()
+        // The app started again and signed in on its sign-in page, whose button reads enter.
+        static async Task SignInAgain(string enter = "Enter")
         {
             await Restart();
             var login = await WaitPage<MasterLoginPage>();
             await Ui(() => Find<Entry>(login).Text = Secret);
-            await Press(Find<Button>(login, "Enter"));
+            await Press(Find<Button>(login, enter));
         }
 
         [Fact]
         public async Task J19_PasswordHealth()
         {
-            var email = await SignedIn();
-            lock (VaultServer.Store.Users)
-                VaultServer.Store.Users[email].Accounts.AddRange(new[]
-                {
-                    new Account { Id = "a1", AccountName = "Mail", Password = "password" },
-                    new Account { Id = "a2", AccountName = "Bank", Password = "Str0ng#Pass99x" }
-                });
-            await SignInAgain();
-            var stats = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "mPass", "mPass-General", "stats.json");
-            await Until(() => File.ReadAllText(stats).Contains("Bank"));
+            await SignedIn();
+            foreach (var (name, password, count) in new[] { ("Mail", "password", 1), ("Bank", "abc", 2) })
+            {
+                await JobsPasswordTests.NewAccount(name, "me", password);
+                await JobsPasswordTests.Tile("Uncategorized", count);
+            }
             var page = await Menu<DashboardPage>("Password health");
             var vm = (DashboardViewModel)page.BindingContext;
             await Until(() => vm.AllAccountCount);
-            Assert.Equal(("50%", "#FF0000", "Your passwords are not safe.", 1, 1, 1, 0), (Find<ShieldView>(page).Text, Find<ShieldView>(page).Hex,
+            Assert.Equal(("0%", "#FF0000", "Your passwords are not safe.", 0, 2, 1, 0), (Find<ShieldView>(page).Text, Find<ShieldView>(page).Hex,
                 Find<Label>(page, vm.SafetyMessage).Text, vm.SafePasswords, vm.WeakPasswords, vm.CompromisedPasswords, vm.VulnerablePasswords));
             await Press(Find<Label>(page, "My passwords"));
             var all = (PasswordManagementViewModel)(await WaitPage<MyPasswordPage>()).BindingContext;
@@ -74,8 +70,8 @@ namespace mPass.Tests
             var details = (DashboardDetailsViewModel)(await WaitPage<DashboardDetailsPage>()).BindingContext;
             Assert.Equal("Compromised passwords Mail", details.Heading + " " + details.SelectedAccounts.Single().AccountName);
             await Back();
-            await Press(Find<PercentView>(await WaitPage<DashboardPage>(), "Vulnerable passwords"));
-            Assert.Contains("None of your passwords is vulnerable.", Texts(await Answer()));
+            await Press(Find<PercentView>(await WaitPage<DashboardPage>(), "Safe passwords"));
+            Assert.Contains("None of your passwords is safe.", Texts(await Answer()));
         }
 
         [Fact]
@@ -185,14 +181,26 @@ namespace mPass.Tests
             await Toggle(switches[1]);
             await Until(() => VaultServer.Store.Users[email].AllowMultiple);
             Assert.True(Xamarin.Essentials.Preferences.Get("AllowFingerprint", false));
-            var language = Find<Label>(page, "English");
-            await Press(language);
-            var dialog = await WaitPopup<mPass.Views.Popups.SelectLanguageDialog>();
-            await Ui(() => Find<ListView>(dialog).SelectedItem = Find<ListView>(dialog).ItemsSource.Cast<object>().First());
-            Assert.Contains("The app signs you out to change the language. Continue?", Texts(await Answer()));
-            await WaitPage<MasterLoginPage>();
+            var menu = await Ui(() => ((DashboardMasterDetailPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Master);
+            Assert.Contains("La aplicación cerrará tu sesión para cambiar el idioma. ¿Quieres continuar?", await Language(page, "English", 1));
+            Assert.Equal(("Actualizar perfil", "Ajustes"), (Find<Label>(page, "Actualizar perfil")?.Text, Find<Label>(menu, "Ajustes")?.Text));
+            await SignInAgain("Entrar");
+            page = await Menu<SettingsPage>("Ajustes");
+            Assert.NotNull(Find<Label>(page, "Actualizar perfil"));
+            Assert.Contains("The app signs you out to change the language. Continue?", await Language(page, "Español", 0));
             Assert.Equal("en", Xamarin.Essentials.Preferences.Get("language", null));
-            Assert.DoesNotContain(language, Tree(page));
+            Assert.NotNull(Find<Label>(page, "Update profile"));
+        }
+
+        // The language label tapped, the dialog's language at index chosen and the restart question answered; its texts.
+        static async Task<string[]> Language(Page settings, string shown, int index)
+        {
+            await Press(Find<Label>(settings, shown));
+            var dialog = await WaitPopup<mPass.Views.Popups.SelectLanguageDialog>();
+            await Ui(() => Find<ListView>(dialog).SelectedItem = Find<ListView>(dialog).ItemsSource.Cast<object>().ElementAt(index));
+            var texts = Texts(await Answer());
+            await WaitPage<MasterLoginPage>();
+            return texts;
         }
 
         [Fact]
