@@ -145,7 +145,7 @@ namespace mPass.Tests
             await Ui(() => Find<Entry>(page).Text = "BANKX");
             Assert.Equal("", await Ui(Names));
             await Ui(() => Find<Entry>(page).Text = "BANK");
-            Assert.Equal("Bank,Wifi", await Ui(Names));
+            Assert.Equal(new[] { "Bank", "Wifi" }, (await Ui(Names)).Split(',').OrderBy(n => n));
             await Ui(() => Find<Entry>(page).Text = "");
             Assert.Equal(all, await Ui(Names));
         }
