@@ -112,12 +112,10 @@ namespace mPass.Tests
             await Back(await WaitPage<PurchasePage>());
             await WaitPage<NewNotePage>();
             await GoPremium();
-            var gallery = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "mPass", "Pictures")).FullName;
-            File.WriteAllBytes(Path.Combine(gallery, "big.png"), new byte[100001]);
+            Picture("big.png", new byte[100001]);
             await Press(buttons[2]);
             Assert.Equal("File size", Texts(await Answer())[0]);
-            File.WriteAllBytes(Path.Combine(gallery, "cat.png"), Png);
-            File.SetLastWriteTimeUtc(Path.Combine(gallery, "cat.png"), DateTime.UtcNow.AddMinutes(1));
+            File.SetLastWriteTimeUtc(Picture("cat.png", Png), DateTime.UtcNow.AddMinutes(1));
             await Press(buttons[2]);
             await Until(() => vm.IsImageVisible);
 
@@ -204,8 +202,5 @@ namespace mPass.Tests
             var notes = (NoteManagementViewModel)(await Uncategorized(await WaitPage<NoteCategoryPage>())).BindingContext;
             await Until(() => notes.Notes?.SingleOrDefault(n => n.NoteName == "Bank card" && n.NoteDetails == "PIN 4321"));
         }
-
-        // A 1x1 PNG, as a phone's gallery picture.
-        internal static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
     }
 }

@@ -118,8 +118,7 @@ namespace mPass.Tests
         public async Task J10_NewAccount()
         {
             var email = await SignedIn();
-            var gallery = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "mPass", "Pictures"));
-            File.WriteAllBytes(Path.Combine(gallery.FullName, "me.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+            var picture = Picture("me.png", Png);
             await Add("Add password");
             var page = await WaitPage<NewAccountPage>();
             var vm = (NewAccountViewModel)page.BindingContext;
@@ -132,7 +131,7 @@ namespace mPass.Tests
             await Fill(page, "Google", "me", Secret);
             await Press(Glyph(page, "\uf03e"));
             await Press(Find<Label>(await WaitPopup<SelectImageDialog>(), "Select from gallery"));
-            await Until(() => vm.ImageThumbnail == Path.Combine(gallery.FullName, "me.png"));
+            await Until(() => vm.ImageThumbnail == picture);
             await Logo(page);
             await Until(() => vm.ImageThumbnail == "https://logo-service.example/logos/google.png");
             await Press(Glyph(page, "\uf53f"));
@@ -241,8 +240,7 @@ namespace mPass.Tests
             Assert.Equal("Account name", Texts(await Answer())[0]);
             await Fill(page, "Netflix");
             await Logo(page);
-            var gallery = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "mPass", "Pictures"));
-            File.WriteAllBytes(Path.Combine(gallery.FullName, "me.png"), JobsNoteTests.Png);
+            Picture("me.png", Png);
             await Press(Glyph(page, "\uf03e"));
             await Press(Find<Label>(await WaitPopup<SelectImageDialog>(), "Select from gallery"));
             await Until(() => ((EditAccountViewModel)page.BindingContext).ImageThumbnail.EndsWith("me.png"));
@@ -250,7 +248,8 @@ namespace mPass.Tests
             var vm = (PasswordManagementViewModel)(await Open("Uncategorized", 1)).BindingContext;
             var shown = await Until(() => vm.Accounts.SingleOrDefault(a => a.AccountName == "Netflix"));
             Assert.Equal(("you", $"{shown.Id}.png"), (shown.Username, Path.GetFileName(shown.ImageThumbnail)));
-            Assert.Equal(("Netflix", null), (VaultServer.Store.Users[email].Accounts.Single().AccountName, VaultServer.Store.Users[email].Accounts.Single().ImageURL));
+            var saved = VaultServer.Store.Users[email].Accounts.Single();
+            Assert.Equal(("Netflix", null), (saved.AccountName, saved.ImageURL));
         }
     }
 }

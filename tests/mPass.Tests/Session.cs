@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -14,6 +15,17 @@ namespace mPass.Tests
     public static class Session
     {
         public const string Secret = "Master#Pass9";
+
+        // A 1x1 PNG, as a phone's gallery picture.
+        public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+
+        // A picture put in the phone's gallery (<data folder>/Pictures); its path.
+        public static string Picture(string name, byte[] data)
+        {
+            var path = Path.Combine(Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "mPass", "Pictures")).FullName, name);
+            File.WriteAllBytes(path, data);
+            return path;
+        }
 
         // The texts of a dialog's labels (title, then message).
         public static string[] Texts(Element page) => Tree(page).OfType<Label>().Select(l => l.Text).ToArray();
