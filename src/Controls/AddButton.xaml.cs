@@ -76,20 +76,24 @@ namespace mPass.Controls
             // as they finish.
             await Task.Delay(1500);
             this.FadeTo(1, 500);
-            this.RotateTo(1, 700);
+            this.RotateTo(0, 700);
             this.TranslateTo(0, 0, 600);
 
             await Task.Delay(500);
             Task.Run(async () =>
             {
                 // Each cycle grows and brightens the halo, then shrinks and dims it, 2.4 seconds
-                // in all; the loop only stops if isAnimated becomes false.
+                // in all; the loop stops once the button's page has left the application.
                 while (isAnimated)
                 {
                     blinker.FadeTo(0.3, 1200);
                     await blinker.ScaleTo(1.1, 1200);
                     blinker.FadeTo(0.15, 1200);
                     await blinker.ScaleTo(0.9, 1200);
+                    Element root = this;
+                    while (root.Parent != null)
+                        root = root.Parent;
+                    isAnimated = root is Application;
                 }
             });
         }

@@ -55,17 +55,18 @@ namespace mPass.Controls
             SKImageInfo info = e.Info;
             SKCanvas canvas = e.Surface.Canvas;
             float[] intervals = { 5.0f, 7.0f };
+            using SKPathEffect dash = SKPathEffect.CreateDash(intervals, 12);
 
-            SKPaint linePaint = new SKPaint
+            using SKPaint linePaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,    // Have to stroke type else it would just draw a filled in circle
                 Color = SKColors.Blue,
                 StrokeWidth = 3,
                 StrokeCap = SKStrokeCap.Round,
-                PathEffect = SKPathEffect.CreateDash(intervals, 12),
+                PathEffect = dash,
                 IsAntialias = true
             };
-            SKPaint arcPaint = new SKPaint
+            using SKPaint arcPaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,    // Have to stroke type else it would just draw a filled in circle
                 Color = SKColors.Red,
@@ -73,7 +74,7 @@ namespace mPass.Controls
                 StrokeCap = SKStrokeCap.Round,
                 IsAntialias = true
             };
-            SKPaint notArcPaint = new SKPaint
+            using SKPaint notArcPaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,    // Have to stroke type else it would just draw a filled in circle
                 Color = SKColors.LightGray,
@@ -90,7 +91,8 @@ namespace mPass.Controls
             SKRect rect = new SKRect(10, 10, info.Width-10, info.Height-10);
             canvas.DrawOval(rect, notArcPaint);
             // Here dashPhase is the sweep in degrees, starting from the top (-90) and going
-            // clockwise.
+            // clockwise. The reused path is emptied first, so it holds only this arc.
+            path.Reset();
             path.ArcTo(rect, -90.0f, dashPhase, true);
             canvas.DrawPath(path, arcPaint);
             canvas.Save();

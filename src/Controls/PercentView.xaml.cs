@@ -21,6 +21,7 @@ namespace mPass.Controls
         private SKPath path = new SKPath();
         private float dashPhase;
         private double maxLength;
+        private bool animating;
 
         public PercentView()
         {
@@ -139,8 +140,11 @@ namespace mPass.Controls
                 maxLength = Maximum;
             }
 
-            // Each property change starts another timer, so changing Value and Maximum together
-            // runs two timers that both step dashPhase.
+            // One timer runs at a time: a change made while it runs only moves the target, which
+            // the running timer reads on its next tick.
+            if (animating)
+                return;
+            animating = true;
             Device.StartTimer(TimeSpan.FromMilliseconds(16.66666675359010), () =>
             {
                 // t is the elapsed fraction of the current 1500 ms cycle, so the per-tick step
@@ -165,6 +169,7 @@ namespace mPass.Controls
                 if (dashPhase >= (float)maxLength)
                 {
                     stopwatch.Stop();
+                    animating = false;
                     return false;
                 }
                 else
@@ -183,7 +188,7 @@ namespace mPass.Controls
             Color color = (Color)Application.Current.Resources["ElementWhiteColor"];
             string hexColor = color.ToHex();
 
-            SKPaint paint = new SKPaint
+            using SKPaint paint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 Color = SKColor.Parse(Hex),
@@ -192,7 +197,7 @@ namespace mPass.Controls
                 IsAntialias = true
             };
 
-            SKPaint circle = new SKPaint
+            using SKPaint circle = new SKPaint
             {
                 Style = SKPaintStyle.Fill,
                 Color = SKColor.Parse(hexColor),
@@ -200,7 +205,7 @@ namespace mPass.Controls
                 IsAntialias = true
             };
 
-            SKPaint background = new SKPaint
+            using SKPaint background = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 Color = SKColors.LightGray,
@@ -223,8 +228,9 @@ namespace mPass.Controls
 
             if (IsPercentage)
             {
-                // The path field is reused and never reset, so every paint appends another arc
-                // from -90 degrees (top) sweeping dashPhase degrees.
+                // The reused path is emptied first, so it holds the one arc from -90 degrees (top)
+                // sweeping dashPhase degrees.
+                path.Reset();
                 path.ArcTo(rect, -90, dashPhase, true);
                 canvas.DrawPath(path, paint);
             }

@@ -21,7 +21,7 @@ propertyChanged: IsCheckedPropertyChanged);
 		{
 			InitializeComponent();
 
-			GestureRecognizers.Add(new TapGestureRecognizer());
+			GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => IsChecked = !IsChecked) });
 		}
 
 		/// <summary>

@@ -83,7 +83,7 @@ propertyChanged: OnHexChanged);
 			SKImageInfo info = e.Info;
 			SKCanvas canvas = e.Surface.Canvas;
 
-			var shieldPaint = new SKPaint
+			using var shieldPaint = new SKPaint
 			{
 				Style = SKPaintStyle.Fill,
 				Color = SKColor.Parse(Hex),

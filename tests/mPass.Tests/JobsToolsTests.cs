@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,6 +9,8 @@ using mPass.Host;
 using mPass.ViewModels;
 using mPass.Views;
 using mPassCore.Models;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xunit;
 using static mPass.Tests.AppHarness;
@@ -72,6 +75,37 @@ namespace mPass.Tests
             await Back();
             await Press(Find<PercentView>(await WaitPage<DashboardPage>(), "Safe passwords"));
             Assert.Contains("None of your passwords is safe.", Texts(await Answer()));
+        }
+
+        // A ring drawn full, then for a lower value, no longer reaches its left side.
+        [Fact]
+        public async Task PercentView_RingFollowsALowerValue()
+        {
+            await Start();
+            var (orange, left) = (SKColor.Parse("#FFAA00"), new List<SKColor>());
+            var ring = await Ui(() =>
+            {
+                var view = new PercentView { Hex = "#FFAA00", Maximum = 4, Value = 4 };
+                var canvas = Find<SKCanvasView>(view);
+                canvas.WidthRequest = canvas.HeightRequest = 100;
+                canvas.PaintSurface += (s, e) =>
+                {
+                    using var image = e.Surface.Snapshot();
+                    left.Add(image.PeekPixels().GetPixelColor(10, 50));
+                };
+                return view;
+            });
+            await Until(() => left.LastOrDefault() == orange);
+            var count = await Ui(() => { ring.Value = 1; return left.Count; });
+            await Until(() => left.Count > count && left.Last() != orange, 5);
+        }
+
+        [Fact]
+        public async Task RadioButton_TapChecksIt()
+        {
+            var radio = await Ui(() => new mPass.Controls.RadioButton());
+            await Press(radio);
+            Assert.True(await Ui(() => radio.IsChecked));
         }
 
         [Fact]
