@@ -110,6 +110,7 @@ namespace mPass.ViewModels
             if (working == false)
             {
                 IsBusy = true;
+                working = true;
 
                 // TOGGLE FIRST
                 SelectedAccount.IsFavorite = !SelectedAccount.IsFavorite;
@@ -118,8 +119,8 @@ namespace mPass.ViewModels
                 // THEN SET
                 SetFavorite(isFavorite);
 
-                // The update runs off the UI thread; the icon has already changed even if the
-                // request fails.
+                // The update runs off the UI thread; the icon changes at once and is turned back if
+                // the request fails.
                 Task.Run(() =>
                 {
                     UpdateAccount();
@@ -171,8 +172,9 @@ namespace mPass.ViewModels
                 {
                     await LoadAccounts();
                     PopMasterDetails();
-                    // Subscribers listening for "update" refresh after the list has been reloaded.
-                    MessagingCenter.Send(new BaseViewModel(), "update");
+                    // Subscribers listening for "update" refresh on the main thread after the list
+                    // has been reloaded.
+                    Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(new BaseViewModel(), "update"));
                     working = false;
                     return;
                 }
@@ -181,6 +183,13 @@ namespace mPass.ViewModels
             {
                 Crashes.TrackError(ex);
             }
+            // Not saved: the star is turned back and the user is told.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                SetFavorite(SelectedAccount.IsFavorite = !SelectedAccount.IsFavorite);
+                MessageDialog.Show(GetTranslation("ErrorText"), GetTranslation("UnknownErrorText"), DialogType.Error, GetTranslation("OKText"));
+                working = false;
+            });
         }
 
         void Delete()

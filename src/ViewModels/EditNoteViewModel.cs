@@ -154,8 +154,9 @@ namespace mPass.ViewModels
                     return;
                 }
 
-                var ms = new System.IO.MemoryStream();
-                await selectedFile.GetStream().CopyToAsync(ms);
+                using var ms = new System.IO.MemoryStream();
+                using (var stream = selectedFile.GetStream())
+                    await stream.CopyToAsync(ms);
                 byte[] buf = ms.ToArray();
 
                 // The limit is checked on the raw bytes before encoding. Base64 grows the data by

@@ -114,25 +114,32 @@ namespace mPass.ViewModels
 
             var pd = await ProgressDialog.Show(GetTranslation("ProcessingRequestText"));
 
-            // This call has no try/catch. An exception from ApiCaller.Post here is not caught by
-            // this method, and the progress dialog is not dismissed.
-            var result = await ApiCaller.Post(url, userPw);
-            if (result.Successful)
+            try
             {
-                await pd.Dismiss(GetTranslation("PasswordResetSuccessText"));
+                var result = await ApiCaller.Post(url, userPw);
+                if (result.Successful)
+                {
+                    await pd.Dismiss(GetTranslation("PasswordResetSuccessText"));
 
-                // Clearing ExistingUser sends the next sign-in to the server, because the locally
-                // stored password is now out of date.
-                Preferences.Set("ExistingUser", false);
-                // NewLoginPage is inserted at the bottom of the stack and then everything above it
-                // is popped, which leaves the login page as the only page.
-                AppInstance.MainPage.Navigation.InsertPageBefore(new NewLoginPage(), AppInstance.MainPage.Navigation.NavigationStack.First());
-                await AppInstance.MainPage.Navigation.PopToRootAsync();
+                    // Clearing ExistingUser sends the next sign-in to the server, because the locally
+                    // stored password is now out of date.
+                    Preferences.Set("ExistingUser", false);
+                    // NewLoginPage is inserted at the bottom of the stack and then everything above it
+                    // is popped, which leaves the login page as the only page.
+                    AppInstance.MainPage.Navigation.InsertPageBefore(new NewLoginPage(), AppInstance.MainPage.Navigation.NavigationStack.First());
+                    await AppInstance.MainPage.Navigation.PopToRootAsync();
+                }
+                else
+                {
+                    await pd.Dismiss();
+                    MessageDialog.Show(GetTranslation("ErrorText"), result.ErrorMessage, DialogType.Error, GetTranslation("OKText"));
+                }
             }
-            else
+            catch (Exception ex)
             {
                 await pd.Dismiss();
-                MessageDialog.Show(GetTranslation("ErrorText"), result.ErrorMessage, DialogType.Error, GetTranslation("OKText"));
+                MessageDialog.Show(GetTranslation("ErrorText"), GetTranslation("UnknownErrorText"), DialogType.Error, GetTranslation("OKText"));
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
             }
         }
     }

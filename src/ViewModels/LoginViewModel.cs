@@ -149,11 +149,12 @@ namespace mPass.ViewModels
                 {
                     string userJson = await OpenFile("User.json", FolderEmum.General);
 
-                    // A stored password with no User.json falls back to a full server login before
-                    // the cached lists are loaded.
+                    // A stored password with no User.json falls back to a full server login, which
+                    // loads the lists and opens the dashboard itself or shows why it could not.
                     if (string.IsNullOrWhiteSpace(userJson))
                     {
                         await ServerLogin();
+                        return;
                     }
                     else
                     {
@@ -181,6 +182,7 @@ namespace mPass.ViewModels
                 }
                 catch(Exception ex)
                 {
+                    MessageDialog.Show(GetTranslation("ErrorText"), GetTranslation("UnknownErrorText"), DialogType.Error, GetTranslation("OKText"));
                     Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
                 }
             }

@@ -99,7 +99,7 @@ namespace mPass.ViewModels
 
                 ApiResponse result = await ApiCaller.Post(url, category, AppInstance.Essentials.CurrentUser.Token);
                 // The progress dialog is dismissed before the result is checked. A failed response
-                // only closes it and leaves the popup open with no message.
+                // leaves the popup open and shows the service's message.
                 await pd.Dismiss();
                 if (result.Successful)
                 {
@@ -109,6 +109,10 @@ namespace mPass.ViewModels
                     // Unlike the account and note pages, this view model sends itself as the
                     // message sender.
                     MessagingCenter.Send<BaseViewModel>(this, "update");
+                }
+                else
+                {
+                    MessageDialog.Show(GetTranslation("ErrorText"), result.ErrorMessage, DialogType.Error, GetTranslation("OKText"));
                 }
             }
             catch (Exception e)

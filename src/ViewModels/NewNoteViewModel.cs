@@ -168,8 +168,9 @@ namespace mPass.ViewModels
                 // A null file means the user cancelled the picker, so nothing changes.
                 if (selectedFile == null)
                     return;
-                MemoryStream ms = new MemoryStream();
-                await selectedFile.GetStream().CopyToAsync(ms);
+                using MemoryStream ms = new MemoryStream();
+                using (var stream = selectedFile.GetStream())
+                    await stream.CopyToAsync(ms);
                 var bytes = ms.ToArray();
                 //100kb limit
                 if (bytes.Length > 100 * 1000)

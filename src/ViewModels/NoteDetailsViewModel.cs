@@ -148,6 +148,7 @@ namespace mPass.ViewModels
         {
             if (!working)
             {
+                working = true;
                 SelectedNote.IsFavorite = !SelectedNote.IsFavorite;
                 var status = SelectedNote.IsFavorite;
                 SetFavorite(status);
@@ -209,19 +210,28 @@ namespace mPass.ViewModels
                 var res = await ApiCaller.Post<Note>(url, _note, AppInstance.Essentials.CurrentUser.Token);
                 if (res.Successful)
                 {
-                    // Runs only on success; on failure or exception nothing reloads and working is
-                    // not reset here.
+                    // Runs only on success; on failure or exception the favourite is turned back
+                    // below.
                     await LoadNotes();
                     PopMasterDetails();
-                    // Tells subscribers to the "update" message to refresh their lists.
-                    MessagingCenter.Send(new BaseViewModel(), "update");
+                    // Tells subscribers to the "update" message, on the main thread, to refresh
+                    // their lists.
+                    Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(new BaseViewModel(), "update"));
                     working = false;
+                    return;
                 }
             }
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
             }
+            // Not saved: the star is turned back and the user is told.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                SetFavorite(SelectedNote.IsFavorite = !SelectedNote.IsFavorite);
+                MessageDialog.Show(GetTranslation("ErrorText"), GetTranslation("UnknownErrorText"), DialogType.Error, GetTranslation("OKText"));
+                working = false;
+            });
         }
 
         private void Delete()

@@ -51,9 +51,20 @@ namespace mPass.Views
         {
             MessagingCenter.Subscribe<SettingsViewModel>(this, "language", (obj) =>
             {
-                // Rebuilding the layout makes the Translate markup pick up the new language.
+                // Rebuilding the layout makes the Translate markup pick up the new language; the
+                // new search frame and view model are set up as in the constructor.
+                var category = vm.Heading;
                 InitializeComponent();
+                searchView.Opacity = 0;
+                searchView.Scale = 0;
+                searchView.IsVisible = false;
+                AddBtn.BgColor = vm.CurrentColor;
+                vm.Heading = category;
+                vm.PopulateValues();
             });
+            // Dropped first, so a page that appears again keeps one subscription. It stays while
+            // the page is hidden, as "update" comes from the pages shown over it.
+            MessagingCenter.Unsubscribe<BaseViewModel>(this, "update");
             MessagingCenter.Subscribe<BaseViewModel>(this, "update", (obj) =>
             {
                 vm.PopulateValues();

@@ -16,7 +16,7 @@ namespace mPass.Views
             artImg.Opacity = 0;
             loginView.Opacity = 0;
             loginView.Scale = 0;
-            Task.Run(EntryAnimation);
+            Device.BeginInvokeOnMainThread(EntryAnimation);
         }
 
         protected override void OnAppearing()

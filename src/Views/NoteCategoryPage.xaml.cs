@@ -29,10 +29,15 @@ namespace mPass.Views
             MessagingCenter.Subscribe<SettingsViewModel>(this, "language", (obj) =>
             {
                 // Re-running InitializeComponent reloads the XAML so Translate lookups pick up the
-                // new language; this also creates a fresh view model as the BindingContext.
+                // new language; this also creates a fresh view model as the BindingContext, which
+                // is filled again.
                 InitializeComponent();
+                vm.PopulateValues();
             });
 
+            // Dropped first, so a page that appears again keeps one subscription. It stays while
+            // the page is hidden, as "update" comes from the pages shown over it.
+            MessagingCenter.Unsubscribe<BaseViewModel>(this, "update");
             MessagingCenter.Subscribe<BaseViewModel>(this, "update", (obj) =>
             {
                 vm.PopulateValues();

@@ -23,9 +23,13 @@ namespace mPass.Views
             {
                 // Rerunning the XAML re-evaluates the Translate bindings in the new language; it
                 // also creates a new view model instance, so the vm field then refers to that new
-                // one.
+                // one, which is filled again.
                 InitializeComponent();
+                vm.PopulateValues();
             });
+            // Dropped first, so a page that appears again keeps one subscription. It stays while
+            // the page is hidden, as "update" comes from the pages shown over it.
+            MessagingCenter.Unsubscribe<BaseViewModel>(this, "update");
             MessagingCenter.Subscribe(this, "update", (BaseViewModel obj) =>
             {
                 vm.PopulateValues();

@@ -53,10 +53,16 @@ namespace mPass.Views
         {
             MessagingCenter.Subscribe<SettingsViewModel>(this, "language", (obj) =>
             {
-                // Rebuilding the page makes the Translate markup read the newly chosen language.
+                // Rebuilding the page makes the Translate markup read the newly chosen language;
+                // the new view model gets the category again.
+                var category = vm.Heading;
                 InitializeComponent();
+                Setup(category);
             });
 
+            // Dropped first, so a page that appears again keeps one subscription. It stays while
+            // the page is hidden, as "update" comes from the pages shown over it.
+            MessagingCenter.Unsubscribe<BaseViewModel>(this, "update");
             MessagingCenter.Subscribe<BaseViewModel>(this, "update", (obj) =>
             {
                 vm.PopulateValues();

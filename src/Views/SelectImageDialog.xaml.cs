@@ -156,8 +156,9 @@ namespace mPass.Views
                 if (selectedFile == null)
                     return;
 
-                MemoryStream ms = new MemoryStream();
-                await selectedFile.GetStream().CopyToAsync(ms);
+                using MemoryStream ms = new MemoryStream();
+                using (var stream = selectedFile.GetStream())
+                    await stream.CopyToAsync(ms);
                 var bytes = ms.ToArray();
 
                 // Gallery images larger than 25000 bytes are rejected before Base64 encoding,

@@ -122,6 +122,13 @@ namespace mPass.Tests
             var page = await WaitPage<MasterLoginPage>();
             Assert.Contains("Please enter a password.", await Try(page, "Enter", " "));
             Assert.Contains("The password is wrong.", await Try(page, "Enter", "wrong"));
+            File.Delete(Data("mPass-General/User.json"));
+            Environment.SetEnvironmentVariable("MPASS_API_URL", "http://127.0.0.1:1");
+            Assert.Contains("Something went wrong. Please try again.", await Try(page, "Enter", Secret));
+            await Task.Delay(500);
+            Assert.Same(page, HostApp.Shown);
+            Assert.Empty(PopupNavigation.PopupStack);
+            Environment.SetEnvironmentVariable("MPASS_API_URL", Api);
             await Locally(email, () => Go(page, "Enter", Secret));
         }
 
@@ -186,6 +193,9 @@ namespace mPass.Tests
             var otp = await WaitPage<ForgotPasswordOTPPage>();
             Assert.Contains("Please enter the one-time password.", await Try(otp, "Change password", "x"));
             Assert.Contains("Wrong code.", await Try(otp, "Change password", "1"));
+            Environment.SetEnvironmentVariable("MPASS_API_URL", "http://127.0.0.1:1");
+            Assert.Contains("Something went wrong. Please try again.", await Try(otp, "Change password", Mail(email).Split(' ').Last()));
+            Environment.SetEnvironmentVariable("MPASS_API_URL", Api);
             await Go(otp, "Change password", Mail(email).Split(' ').Last());
             var login = await WaitPage<NewLoginPage>();
             await Go(login, "Enter", email, "New#Pass7");

@@ -178,9 +178,13 @@ namespace mPass.Tests
             Assert.Contains("share: Bank: Bank \r\n PIN 1234", output.ToString());
             Assert.Contains("speak: Bank", output.ToString());
 
-            await Press(buttons[1]);
+            var offMain = false;
+            MessagingCenter.Subscribe<BaseViewModel>(this, "update", _ => offMain |= Device.IsInvokeRequired);
+            var star = (IButtonController)buttons[1];
+            await Ui(() => { star.SendClicked(); star.SendClicked(); });
             await Until(() => HostApp.Shown == list && notes.Notes != shown && notes.Notes.Single().IsFavorite);
             Assert.True(server.Single().IsFavorite);
+            Assert.False(offMain);
             await Press(Tree(await Open(list, "Bank")).OfType<ImageButton>().ElementAt(5));
             Assert.Equal("Delete note", Texts(await Answer())[0]);
             await Until(() => HostApp.Shown == list && notes.NoNotes);

@@ -106,6 +106,10 @@ namespace mPass.Tests
             await Ui(() => list.SelectedItem = found[1]);
             await Until(() => vm.CategoryIcon == "\uf09c");
             await Ui(() => Find<CollectionView>(dialog).SelectedItem = vm.AllColors[3]);
+            Environment.SetEnvironmentVariable("MPASS_API_URL", Api + "/gone");
+            await Press(Find<Label>(dialog, "Done"));
+            Assert.Contains("404 Not Found", Texts(await Answer()));
+            Environment.SetEnvironmentVariable("MPASS_API_URL", Api);
             await Press(Find<Label>(dialog, "Done"));
             await Tile("Banks", 0);
             var saved = VaultServer.Store.Users[email].Categories.Single();
@@ -193,6 +197,13 @@ namespace mPass.Tests
                 await Press(Tree(await WaitPopup<OrderingPopup>()).OfType<Label>().ElementAt(option));
                 Assert.Equal(shown, await Ui(Shown));
             }
+            var blinker = Tree(Find<AddButton>(list)).OfType<Frame>().First();
+            await Ui(() => Application.Current.MainPage.SendBackButtonPressed());
+            await WaitPage<PasswordCategoryPage>();
+            await Task.Delay(5000);
+            var scale = await Ui(() => blinker.Scale);
+            await Task.Delay(400);
+            Assert.Equal(scale, await Ui(() => blinker.Scale));
         }
 
         // Password hidden, then shown; copy fills the clipboard; favourite saved; delete asks (No keeps it), then the
@@ -211,8 +222,9 @@ namespace mPass.Tests
             Assert.True(password.IsVisible);
             await Press(Glyph(page, "\uf0c5"));
             Assert.Equal(Secret, await Xamarin.Essentials.Clipboard.GetTextAsync());
-            await Press(Glyph(page, "\uf005"));
-            account = await Until(() => vm.Accounts.SingleOrDefault(a => a.IsFavorite && a != account));
+            var star = (IButtonController)Glyph(page, "\uf005");
+            await Ui(() => { star.SendClicked(); star.SendClicked(); });
+            account = await Until(() => mPass.Host.HostApp.Shown == list ? vm.Accounts.SingleOrDefault(a => a.IsFavorite && a != account) : null);
             Assert.True(VaultServer.Store.Users[email].Accounts.Single().IsFavorite);
             await Press(await Item(Find<CollectionView>(list), account));
             page = await WaitPage<AccountDetailsPage>();

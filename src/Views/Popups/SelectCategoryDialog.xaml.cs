@@ -37,6 +37,13 @@ namespace mPass.Views.Popups
             base.OnAppearing();
         }
 
+        protected override void OnDisappearing()
+        {
+            // A closed popup is not shown again, so it stops listening.
+            MessagingCenter.Unsubscribe<BaseViewModel>(this, "update");
+            base.OnDisappearing();
+        }
+
         private void CloseDialog(object sender, EventArgs e)
         {
             Navigation.PopPopupAsync();
