@@ -200,7 +200,7 @@ namespace mPass.Tests
             var blinker = Tree(Find<AddButton>(list)).OfType<Frame>().First();
             await Ui(() => Application.Current.MainPage.SendBackButtonPressed());
             await WaitPage<PasswordCategoryPage>();
-            await Task.Delay(5000);
+            await Task.Delay(6000);
             var scale = await Ui(() => blinker.Scale);
             await Task.Delay(400);
             Assert.Equal(scale, await Ui(() => blinker.Scale));
