@@ -58,7 +58,7 @@ namespace mPass.Controls
             // Read on every paint, so the "SeparatorColor" resource must exist at draw time, or
             // the lookup throws.
             var separatorColor = (Color)Application.Current.Resources["SeparatorColor"];
-            string cYellow = separatorColor.ToHex();
+            string separatorHex = separatorColor.ToHex();
             var canvas = e.Surface.Canvas;
 
             // The dash pattern is 5 units drawn and 7 units skipped. A phase of 12 is one full
@@ -67,7 +67,7 @@ namespace mPass.Controls
             var paint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
-                Color = SKColor.Parse(cYellow),
+                Color = SKColor.Parse(separatorHex),
                 StrokeWidth = StrokeWidth,
                 StrokeCap = SKStrokeCap.Round,
                 PathEffect = SKPathEffect.CreateDash(intervals, 12),

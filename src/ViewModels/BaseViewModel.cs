@@ -917,33 +917,33 @@ namespace mPass.ViewModels
 
         #region FILE MANAGER
 
-        public async Task<bool> SaveFile(string txt, string filename, FolderEmum folderPath = FolderEmum.General)
+        public async Task<bool> SaveFile(string txt, string filename, FolderEmum folderType = FolderEmum.General)
         {
-            var folder = GetFolder(folderPath);
+            var folder = GetFolder(folderType);
             return await DependencyService.Get<IFileOperation>().SaveText(folder, filename, txt);
         }
 
-        public async Task<string> OpenFile(string filename, FolderEmum folderPath = FolderEmum.General)
+        public async Task<string> OpenFile(string filename, FolderEmum folderType = FolderEmum.General)
         {
-            var folder = GetFolder(folderPath);
+            var folder = GetFolder(folderType);
             return await DependencyService.Get<IFileOperation>().LoadFile(folder, filename);
         }
 
-        public async Task<List<string>> OpenFiles(FolderEmum folderPath = FolderEmum.General)
+        public async Task<List<string>> OpenFiles(FolderEmum folderType = FolderEmum.General)
         {
-            var folder = GetFolder(folderPath);
+            var folder = GetFolder(folderType);
             return await DependencyService.Get<IFileOperation>().LoadAllFiles(folder);
         }
 
-        public async Task<bool> DeleteFile(string filename, FolderEmum folderPath = FolderEmum.General)
+        public async Task<bool> DeleteFile(string filename, FolderEmum folderType = FolderEmum.General)
         {
-            var folder = GetFolder(folderPath);
+            var folder = GetFolder(folderType);
             return await DependencyService.Get<IFileOperation>().DeleteFile(folder, filename);
         }
 
-        public async Task<bool> DeleteFiles(FolderEmum folderPath = FolderEmum.General)
+        public async Task<bool> DeleteFiles(FolderEmum folderType = FolderEmum.General)
         {
-            var folder = GetFolder(folderPath);
+            var folder = GetFolder(folderType);
             return await DependencyService.Get<IFileOperation>().DeleteAllFiles(folder);
         }
 
@@ -959,11 +959,11 @@ namespace mPass.ViewModels
         /// Gets the folder based on the input enum
         /// </summary>
         /// <returns>Folder path string</returns>
-        private string GetFolder(FolderEmum folderPath)
+        private string GetFolder(FolderEmum folderType)
         {
             var folder = string.Empty;
 
-            switch (folderPath)
+            switch (folderType)
             {
                 case FolderEmum.Accounts:
                     folder = AccountsFolderPath;

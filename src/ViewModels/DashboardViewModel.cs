@@ -13,7 +13,7 @@ namespace mPass.ViewModels
 {
     public class DashboardViewModel : BaseViewModel
     {
-        private int allAccounts, allNotes, weakPasswords, safePasswords, vulnerablePasswords,
+        private int allAccountCount, allNoteCount, weakPasswords, safePasswords, vulnerablePasswords,
                         compromisedPasswords, reusedPasswords;
         private string safeColor = "#009129", safetyScore = "0%", safetyMessage = "", healthTips = "";
         private DashboardStats Stats { get; set; }
@@ -25,14 +25,14 @@ namespace mPass.ViewModels
 
         public int AllAccountCount
         {
-            get { return allAccounts; }
-            set { SetProperty(ref allAccounts, value); }
+            get { return allAccountCount; }
+            set { SetProperty(ref allAccountCount, value); }
         }
 
         public int AllNoteCount
         {
-            get { return allNotes; }
-            set { SetProperty(ref allNotes, value); }
+            get { return allNoteCount; }
+            set { SetProperty(ref allNoteCount, value); }
         }
 
         public int WeakPasswords
@@ -232,24 +232,24 @@ namespace mPass.ViewModels
                     // The score is rounded to a whole number, so 72.6 is shown as "73%".
                     SafetyScore = Stats.safetyScore.ToString("0") + "%";
 
-                    foreach (Account var in Stats.safeAccounts)
+                    foreach (Account account in Stats.safeAccounts)
                     {
-                        SafeAccounts.Add(Helper.TransformAccount(var));
+                        SafeAccounts.Add(Helper.TransformAccount(account));
                     }
 
-                    foreach (Account var in Stats.weakAccounts)
+                    foreach (Account account in Stats.weakAccounts)
                     {
-                        WeakAccounts.Add(Helper.TransformAccount(var));
+                        WeakAccounts.Add(Helper.TransformAccount(account));
                     }
 
-                    foreach (Account var in Stats.compromisedAccounts)
+                    foreach (Account account in Stats.compromisedAccounts)
                     {
-                        CompromisedAccounts.Add(Helper.TransformAccount(var));
+                        CompromisedAccounts.Add(Helper.TransformAccount(account));
                     }
 
-                    foreach (Account var in Stats.vulnerableAccounts)
+                    foreach (Account account in Stats.vulnerableAccounts)
                     {
-                        VulnerableAccounts.Add(Helper.TransformAccount(var));
+                        VulnerableAccounts.Add(Helper.TransformAccount(account));
                     }
 
                     // The bands are checked from the top down: above 90, above 70, above 50, then

@@ -347,9 +347,9 @@ namespace mPass.ViewModels
                 if (AppInstance.Essentials.CurrentUser != null)
                 {
                     AppInstance.Essentials.CurrentUser.IsPremium = false;
-                    var responseJson = JsonConvert.SerializeObject(AppInstance.Essentials.CurrentUser);
+                    var userJson = JsonConvert.SerializeObject(AppInstance.Essentials.CurrentUser);
 
-                    Task.Run(() => SaveFile(responseJson, "User.json", FolderEmum.General));
+                    Task.Run(() => SaveFile(userJson, "User.json", FolderEmum.General));
                 }
             }
 
@@ -497,10 +497,10 @@ namespace mPass.ViewModels
                 if (result.Successful)
                 {
                     url = "https://mpass-api.example/api/user/device/update";
-                    var otp = new UserInfo {  DeviceName = AppInstance.Essentials.DeviceName };
+                    var deviceInfo = new UserInfo {  DeviceName = AppInstance.Essentials.DeviceName };
                     // The device update uses the token of the user taken from the MultipleDevices
                     // response. The new DeviceId is read from the response body.
-                    result = await ApiCaller.Post(url, otp, AppInstance.Essentials.CurrentUser.Token);
+                    result = await ApiCaller.Post(url, deviceInfo, AppInstance.Essentials.CurrentUser.Token);
 
                     await pd.Dismiss();
 

@@ -76,8 +76,8 @@ namespace mPass.ViewModels
                                             {
                                                 // The new category is tied to the Password module so
                                                 // that it passes the filter in PopulateValues.
-                                                var page2 = new NewCategoryDialog("Password");
-                                                await Application.Current.MainPage.Navigation.PushPopupAsync(page2);
+                                                var newCategoryDialog = new NewCategoryDialog("Password");
+                                                await Application.Current.MainPage.Navigation.PushPopupAsync(newCategoryDialog);
                                                 break;
                                             }
                                     }

@@ -11,7 +11,7 @@ namespace mPass.Views
         public AccountDetailsPage()
         {
             InitializeComponent();
-            // Bindings are set before BindingContext exists; they resolve once the page model is
+            // Bindings are set before BindingContext exists; they resolve once the view model is
             // assigned here.
             BindingContext = new AccountDetailsViewModel();
         }

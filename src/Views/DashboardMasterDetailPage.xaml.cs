@@ -12,14 +12,14 @@ namespace mPass.Views
         public DashboardMasterDetailPage()
         {
             InitializeComponent();
-            MasterPage.MeunSelected += MeunSelected;
+            MasterPage.MenuSelected += MenuSelected;
         }
 
         /// <summary>
         /// Runs when the side menu reports a pick; a null item means nothing was picked, so the
         /// menu stays as it is.
         /// </summary>
-        async void MeunSelected(object sender, DashboardMenuItem e)
+        async void MenuSelected(object sender, DashboardMenuItem e)
         {
             if (e == null)
             {

@@ -10,7 +10,7 @@ namespace mPass.Views
     public partial class MasterPage : ContentPage
     {
    
-        public event EventHandler<DashboardMenuItem> MeunSelected;
+        public event EventHandler<DashboardMenuItem> MenuSelected;
 
         public MasterPage()
         {
@@ -44,7 +44,7 @@ namespace mPass.Views
             // Both item templates put MenuTapped on the StackLayout whose BindingContext is the
             // DashboardMenuItem, so menu and sub-menu taps raise the same event.
             var selected = (DashboardMenuItem)(sender as StackLayout).BindingContext;
-            MeunSelected?.Invoke(this, selected);
+            MenuSelected?.Invoke(this, selected);
         }
     }
 }
