@@ -9,10 +9,10 @@ namespace mPass.Controls
         /// flow back to the bound source.
         /// </summary>
         public static readonly BindableProperty AdUnitIdProperty =
-       BindableProperty.Create("AdUnitId", typeof(string), typeof(AdvertView), string.Empty, BindingMode.TwoWay, null, null, null, null, null);
+       BindableProperty.Create("AdUnitId", typeof(string), typeof(AdvertView), string.Empty, BindingMode.TwoWay);
 
         public static readonly BindableProperty AppIDProperty =
-            BindableProperty.Create("AppID", typeof(string), typeof(AdvertView), string.Empty, BindingMode.TwoWay, null, null, null, null, null);
+            BindableProperty.Create("AppID", typeof(string), typeof(AdvertView), string.Empty, BindingMode.TwoWay);
 
         public string AdUnitId
         {

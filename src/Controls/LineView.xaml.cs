@@ -33,7 +33,7 @@ namespace mPass.Controls
                 dashPhase = Math.Min(maxLength, (float)(10 * t) + dashPhase);
                 // The percentage is of a full 360-degree turn, so the final value 120 shows as
                 // 33%.
-                animText.Text = ((float)(dashPhase/(360.0f)*100)).ToString("0") + "%";
+                animText.Text = (dashPhase/(360.0f)*100).ToString("0") + "%";
                 canvasView.InvalidateSurface();
 
                 // Return false if the animation is to stop

@@ -102,7 +102,7 @@ propertyChanged: OnHexChanged);
 				// dimensions. For example, bounds of 80 by 100 on a 200 by 300 canvas give
 				// min(2.5, 3) = 2.5.
 				var scale = Math.Min(info.Width / shieldPath.Bounds.Width, info.Height / shieldPath.Bounds.Height);
-				canvas.Scale((float)scale);
+				canvas.Scale(scale);
 				canvas.DrawPath(shieldPath, shieldPaint);
 			}
 			canvas.Save();

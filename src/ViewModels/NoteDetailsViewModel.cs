@@ -165,7 +165,7 @@ namespace mPass.ViewModels
         /// </summary>
         public void SetFavorite(bool status)
         {
-            OnPlatform<string> fontImageSource = status
+            OnPlatform<string> iconFont = status
                 ? (OnPlatform<string>)Application.Current.Resources["IconFontSolid"]
                 : (OnPlatform<string>)Application.Current.Resources["IconFont"];
             var colorSource = status ? Color.Orange : Color.LightGray;
@@ -173,30 +173,28 @@ namespace mPass.ViewModels
             // Picks the font family by position in the OnPlatform entries, so the resource must
             // list Android, UWP and iOS in that order; any other platform gets an empty font
             // family.
-            var fontFamily = fontImageSource.Platforms;
+            var platforms = iconFont.Platforms;
             string fontFamilyString = string.Empty;
             switch (Device.RuntimePlatform)
             {
                 case "Android":
-                    fontFamilyString = fontFamily[0].Value.ToString();
+                    fontFamilyString = platforms[0].Value.ToString();
                     break;
                 case "UWP":
-                    fontFamilyString = fontFamily[1].Value.ToString();
+                    fontFamilyString = platforms[1].Value.ToString();
                     break;
                 case "iOS":
-                    fontFamilyString = fontFamily[2].Value.ToString();
+                    fontFamilyString = platforms[2].Value.ToString();
                     break;
             }
             var glyph = "\uF005";
 
-            FontImageSource fontImageSourceFinal = new FontImageSource
+            FavImage = new FontImageSource
             {
                 FontFamily = fontFamilyString,
                 Glyph = glyph,
                 Color = colorSource
             };
-
-            FavImage = fontImageSourceFinal;
         }
 
         private async void UpdateNote()
@@ -240,12 +238,12 @@ namespace mPass.ViewModels
                     GetTranslation("DeleteNoteConfirmationText"),
                     DialogType.Question,
                     GetTranslation("YesText"),
-                    new Action(() =>
+                    () =>
                     {
                         // The confirmation callback may not arrive on the UI thread, so the delete
                         // is moved to the main thread before it touches dialogs and navigation.
                         Device.BeginInvokeOnMainThread(DeleteNote);
-                    }),
+                    },
                     GetTranslation("NoText"));
         }
 
@@ -264,7 +262,7 @@ namespace mPass.ViewModels
                     // so the user does not wait on that cleanup.
                     await pd.Dismiss(GetTranslation("SuccessText"));
                     PopMasterDetails();
-                    var t = Task.Run(async () =>
+                    _ = Task.Run(async () =>
                     {
                         // Removes the note's local copy, stored as "<Id>.json" in the notes
                         // folder, so it does not come back on the next local load.

@@ -140,14 +140,14 @@ namespace mPass.ViewModels
             // a display label.
             var passwordStrength = mPassCore.Engine.PasswordAnalyzer.PasswordCheck.GetPasswordStrength(PasswordCheck.GetPasswordStrength(PasswordString));
             PasswordStrength = passwordStrength.Item2;
-            StrengthColor = (Color)passwordStrength.Item1;
+            StrengthColor = passwordStrength.Item1;
         }
 
         private void Analyze(mPassCore.Engine.PasswordAnalyzer.PasswordStrength strength)
         {
             var passwordStrength = mPassCore.Engine.PasswordAnalyzer.PasswordCheck.GetPasswordStrength(strength);
             PasswordStrength = passwordStrength.Item2;
-            StrengthColor = (Color)passwordStrength.Item1;
+            StrengthColor = passwordStrength.Item1;
         }
 
         private void GeneratePassword()

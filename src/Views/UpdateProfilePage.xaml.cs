@@ -29,7 +29,7 @@ namespace mPass.Views
             MessagingCenter.Subscribe<SettingsViewModel>(this, "language", (obj) =>
             {
                 this.InitializeComponent();
-            }, null);
+            });
             base.OnAppearing();
 
         }

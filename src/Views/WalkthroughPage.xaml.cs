@@ -47,7 +47,7 @@ namespace mPass.Views
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Elapsed fires on a thread-pool thread, and Position must be set on the UI thread.
-            Device.BeginInvokeOnMainThread(new Action(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 // The carousel holds three items, so position 2 is the last; stepping from there
                 // back to 0 makes the loop. The ?. leaves the comparison false when the control is
@@ -56,7 +56,7 @@ namespace mPass.Views
                     cvWalkthrough.Position = 0;
                 else
                     cvWalkthrough.Position += 1;
-            }));
+            });
         }
     }
 }

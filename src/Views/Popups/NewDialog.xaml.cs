@@ -1,4 +1,5 @@
 using System;
+using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -68,7 +69,7 @@ namespace mPass.Views.Popups
         /// </summary>
         async void LeftTapped(object sender, EventArgs e)
         {
-            await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Navigation);
+            await Navigation.PopPopupAsync();
             SelectionSucceeded?.Invoke(this, Options);
         }
 
@@ -77,7 +78,7 @@ namespace mPass.Views.Popups
         /// </summary>
         async void RightTapped(object sender, EventArgs e)
         {
-            await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Navigation);
+            await Navigation.PopPopupAsync();
             SelectionSucceeded?.Invoke(this, DialogOption.Category);
         }
 

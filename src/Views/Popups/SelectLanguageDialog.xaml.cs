@@ -53,10 +53,7 @@ namespace mPass.Views.Popups
 			}
 
 			var language = e.SelectedItem as Language;
-			// Local copy keeps the handler non-null between check and call.
-			var handler = SelectionSucceeded;
-
-			handler?.Invoke(this, language);
+			SelectionSucceeded?.Invoke(this, language);
 
 			await Navigation.PopPopupAsync();
 		}
